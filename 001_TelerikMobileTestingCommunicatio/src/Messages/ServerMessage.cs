@@ -26,7 +26,7 @@ namespace Telerik.MobileTesting.Communication.Messages
 
 		public string id { get; set; }
 
-		public object data { get; set; }
+		public dynamic data { get; set; }
 		
 		/// <summary>
 		/// A reply goes to this message's sender and names this message's id as the one it answers.

@@ -1,0 +1,10 @@
+namespace Telerik.MobileTesting.Communication.Common
+{
+	public enum HandshakeError
+	{
+		ProtocolMismatch,
+		SharedKeyInvalid,
+		MaxClientsReached,
+		UnknownError
+	}
+}

@@ -1,0 +1,9 @@
+namespace Telerik.MobileTesting.Communication
+{
+	public enum DisconnectionReason
+	{
+		ClientCalledDisconnect,
+		ClientCalledSuspend,
+		WebsocketUnexpectedlyClosed
+	}
+}

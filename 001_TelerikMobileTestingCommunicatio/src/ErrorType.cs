@@ -1,0 +1,10 @@
+namespace Telerik.MobileTesting.Communication
+{
+	public enum ErrorType
+	{
+		HandshakeProtocolMismatch,
+		HandshakeSharedKeyInvalid,
+		HandshakeMaxClientsReached,
+		HandshakeUnknownError
+	}
+}

@@ -1,0 +1,9 @@
+using Telerik.MobileTesting.Communication.Messages;
+
+namespace Telerik.MobileTesting.Communication
+{
+	public interface IConnectionState
+	{
+		void HandleMessage(ServerMessage message);
+	}
+}

@@ -1,0 +1,6 @@
+namespace Telerik.MobileTesting.Communication.WebSockets
+{
+	public interface IWebSocketEventArgs
+	{
+	}
+}
