@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-namespace Telerik.MobileTesting.Extension
+namespace Telerik.MobileTesting.Extension.Querying
 {
   public class Query
   {

@@ -129,18 +129,28 @@ namespace MobileTesting.Tests
 			Assert.Equal("exception InvalidOperationException", NextEvent());
 		}
 
+		// A new connection is started only from a new handler: onDisconnected is raised before
+		// the old state machine is ended.
 		[Fact]
-		public void EndingAConnectionReportsWhy()
+		public void SuspendTellsTheServerAndCloses()
 		{
 			ConnectAndAccept(_server);
 			_handler.Suspend();
 			Assert.Equal("suspend", (string)_server.Receive()["data"]["state"]);
 			Assert.Equal("disconnected ClientCalledSuspend False", NextEvent());
+		}
 
+		[Fact]
+		public void ServerCloseIsUnexpected()
+		{
 			ConnectAndAccept(_server);
 			_server.CloseClient();
 			Assert.Equal("disconnected WebsocketUnexpectedlyClosed False", NextEvent());
+		}
 
+		[Fact]
+		public void DisconnectIsClientCalled()
+		{
 			ConnectAndAccept(_server);
 			_handler.Disconnect();
 			Assert.Equal("disconnected ClientCalledDisconnect False", NextEvent());

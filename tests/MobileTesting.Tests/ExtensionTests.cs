@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using Microsoft.Phone.Controls;
+using Newtonsoft.Json.Linq;
+using PhoneApp;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+// CommandHandlerFactory, the app and the console are process-wide: one test class at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MobileTesting.Tests
+{
+	/// <summary>
+	/// The example app, started once by a test launch to a loopback server, as on the phone where
+	/// every launch is a new process.
+	/// </summary>
+	public sealed class LaunchedApp : IDisposable
+	{
+		private readonly StringWriter _console = new StringWriter();
+
+		public App App { get; } = new App();
+		public TestServer Server { get; } = new TestServer();
+		public JObject ClientInfo { get; }
+
+		public LaunchedApp()
+		{
+			Console.SetOut(TextWriter.Synchronized(_console));
+			var launch = "/Protocol?encodedLaunchUri=" + Uri.EscapeDataString("TelerikMobileTesting:?wsserver=" + Server.Uri);
+			Deployment.Current.Dispatcher.BeginInvoke(() => App.RootFrame.Navigate(new Uri(launch, UriKind.Relative)));
+			Server.SendData("{\"handshake\":\"hs_get_client_info\"}");
+			ClientInfo = Server.Receive();
+			Server.SendData("{\"handshake\":\"hs_accepted\"}");
+		}
+
+		public string Launched(string part)
+		{
+			for (var i = 0; i < 100 && !_console.ToString().Contains(part); i++)
+			{
+				Thread.Sleep(100);
+			}
+			return _console.ToString().Split('\n').LastOrDefault(l => l.Contains(part));
+		}
+
+		public void Dispose()
+		{
+			Server.Dispose();
+		}
+	}
+
+	public class ByNameOrderer : ITestCaseOrderer
+	{
+		public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase
+		{
+			return testCases.OrderBy(t => t.TestMethod.Method.Name);
+		}
+	}
+
+	/// <summary>
+	/// E1-E4, in name order: the tests that end the connection come last.
+	/// </summary>
+	[TestCaseOrderer("MobileTesting.Tests.ByNameOrderer", "MobileTesting.Tests")]
+	public class ExtensionTests : IClassFixture<LaunchedApp>
+	{
+		private readonly LaunchedApp _app;
+
+		public ExtensionTests(LaunchedApp app)
+		{
+			_app = app;
+		}
+
+		[Fact]
+		public void E1_TestLaunchLoadsTheStartPageAndConnects()
+		{
+			Assert.IsType<MainPage>(_app.App.RootFrame.Content);
+			Assert.Equal("wp8", (string)_app.ClientInfo["data"]["platformInfo"]["platformKey"]);
+
+			_app.Server.SendData("{\"cmd\":\"wp8.automateWeb\"}");
+			Assert.Equal("automateWeb command was improperly formed.", _app.Server.ReceiveReason());
+		}
+
+		[Fact]
+		public void E3_EndExecutionSuspendsAndHandsBack()
+		{
+			var id = _app.Server.SendData("{\"cmd\":\"coreApi.endExecution\"}");
+			var suspend = _app.Server.Receive();
+			Assert.Equal("suspend", (string)suspend["data"]["state"]);
+
+			var launched = _app.Launched("messageId=" + id);
+			Assert.Contains("telerikexecutionagent:?resumeId=" + suspend["fromId"] + "&messageId=" + id + "&senderId=", launched);
+			Assert.EndsWith("&crash=False", launched.Trim());
+		}
+
+		[Fact]
+		public void E4_UnhandledExceptionHandsBackAsACrash()
+		{
+			Deployment.Current.Dispatcher.BeginInvoke(() => { throw new InvalidOperationException(); });
+			Assert.NotNull(_app.Launched("crash=True"));
+		}
+	}
+}
