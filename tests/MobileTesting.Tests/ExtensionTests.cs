@@ -84,6 +84,49 @@ namespace MobileTesting.Tests
 			Assert.Equal("automateWeb command was improperly formed.", _app.Server.ReceiveReason());
 		}
 
+		private JToken AutomateWeb(string webCommand, string query = "null")
+		{
+			_app.Server.SendData("{\"cmd\":\"wp8.automateWeb\",\"params\":{\"query\":" + query + ",\"webCommand\":" + webCommand + "}}");
+			return _app.Server.Receive()["data"];
+		}
+
+		private const string Greeting = "{\"properties\":[{\"Key\":\"id\",\"Value\":\"greeting\"}]}";
+
+		[Fact]
+		public void E2a_AutomateWebRunsWebCommandsInThePage()
+		{
+			AutomateWeb("{\"cmd\":\"setProperty\",\"params\":{\"query\":{\"class\":\"input\"},\"name\":\"value\",\"value\":\"Ann\"}}");
+			Assert.Equal(100, (int)AutomateWeb("{\"cmd\":\"click\",\"params\":{\"query\":{\"class\":\"button\"}}}")["result"]["code"]);
+
+			var result = AutomateWeb("{\"cmd\":\"getProperty\",\"params\":{\"query\":" + Greeting + ",\"name\":\"textContent\"}}");
+			Assert.Equal("Hello, Ann!", (string)result["value"]);
+		}
+
+		[Fact]
+		public void E2b_AutomateWebFailures()
+		{
+			var missing = AutomateWeb("{\"cmd\":\"click\",\"params\":{\"query\":{\"class\":\"select\"}}}");
+			Assert.Equal("Element not found.", (string)missing["result"]["reason"]);
+
+			var unknown = AutomateWeb("{\"cmd\":\"scroll\"}");
+			Assert.Equal(200, (int)unknown["result"]["code"]);
+			Assert.Equal("'scroll' is not a recognized web command.", (string)unknown["result"]["reason"]);
+		}
+
+		[Fact]
+		public void E2c_NativeQueryPicksTheWebBrowserByName()
+		{
+			Deployment.Current.Dispatcher.BeginInvoke(() =>
+			{
+				var second = new WebBrowser { Name = "Second" };
+				second.NavigateToString("<p id='greeting'>second page</p>");
+				((System.Windows.Controls.Grid)((MainPage)_app.App.RootFrame.Content).Content).Children.Add(second);
+			});
+
+			var result = AutomateWeb("{\"cmd\":\"getProperty\",\"params\":{\"query\":" + Greeting + ",\"name\":\"textContent\"}}", "[{\"properties\":[{\"Key\":\"Name\",\"Value\":\"Second\"}]}]");
+			Assert.Equal("second page", (string)result["value"]);
+		}
+
 		[Fact]
 		public void E3_EndExecutionSuspendsAndHandsBack()
 		{
