@@ -23,12 +23,12 @@ namespace MobileTesting.Tests
 			_machine.Start();
 		}
 
-		public void Send(ResponseMessage message)
+		void IConnectionService.Send(ResponseMessage message)
 		{
 			_sent.Add(message);
 		}
 
-		public void Suspend()
+		void IConnectionService.Suspend()
 		{
 		}
 
