@@ -46,13 +46,13 @@ namespace MobileTesting.Tests
 		{
 			while (_listener.IsListening)
 			{
-				var context = await _listener.GetContextAsync();
-				SubProtocol = context.Request.Headers["Sec-WebSocket-Protocol"];
-				_socket = (await context.AcceptWebSocketAsync(SubProtocol)).WebSocket;
-				_connected.Set();
 				var buffer = new byte[65536];
 				try
 				{
+					var context = await _listener.GetContextAsync();
+					SubProtocol = context.Request.Headers["Sec-WebSocket-Protocol"];
+					_socket = (await context.AcceptWebSocketAsync(SubProtocol)).WebSocket;
+					_connected.Set();
 					while (true)
 					{
 						var result = await _socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
@@ -69,7 +69,10 @@ namespace MobileTesting.Tests
 				{
 				}
 				_connected.Reset();
-				_socket.Dispose();
+				if (_socket != null)
+				{
+					_socket.Dispose();
+				}
 			}
 		}
 
