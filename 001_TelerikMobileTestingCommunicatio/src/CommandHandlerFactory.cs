@@ -35,13 +35,13 @@ namespace Telerik.MobileTesting.Communication
 
 		public ICommandHandler Create(CommandMessage message)
 		{
-			if (_commandHandlerMapping.ContainsKey(message.Command))
+			if (message.Command != null && _commandHandlerMapping.ContainsKey(message.Command))
 			{
 				return _commandHandlerMapping[message.Command].Invoke(message);
 			}
 
-			// Unregistered commands, including an empty one, get a handler that answers with a
-			// failure.
+			// Unregistered commands, including an empty or missing one, get a handler that answers
+			// with a failure.
 			return new CommandNotSupportedHandler();
 		}
 	}

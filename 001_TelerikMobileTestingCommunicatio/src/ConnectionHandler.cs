@@ -147,7 +147,8 @@ namespace Telerik.MobileTesting.Communication
 				}
 				else
 				{
-					DisposeWebSocket();
+					// No socket can be closed, so the suspend is reported directly.
+					OnDisconnection(DisconnectionReason.ClientCalledSuspend);
 				}
 			}
 		}

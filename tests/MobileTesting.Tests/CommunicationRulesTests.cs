@@ -95,6 +95,14 @@ namespace MobileTesting.Tests
 			}
 		}
 
+		private class FaultingHandler : ICommandHandler
+		{
+			public Task<ResponseMessage> ExecuteCommand(CommandMessage message)
+			{
+				return Task.FromException<ResponseMessage>(new InvalidOperationException("fault"));
+			}
+		}
+
 		[Fact]
 		public void CommandFailuresAreExplained()
 		{
@@ -106,6 +114,12 @@ namespace MobileTesting.Tests
 			Assert.Equal("'x' is not a recognized automation command.", (string)Sent()["data"]["result"]["reason"]);
 			_machine.HandleMessage(Message("{\"cmd\":\" \"}"));
 			Assert.Equal("The received message did not contain a command.", (string)Sent()["data"]["result"]["reason"]);
+			_machine.HandleMessage(Message("{\"error\":{\"code\":1}}"));
+			Assert.Equal("The received message did not contain a command.", (string)Sent()["data"]["result"]["reason"]);
+
+			CommandHandlerFactory.Instance.AddCommandHandler("test.fault", m => new FaultingHandler());
+			_machine.HandleMessage(Message("{\"cmd\":\"test.fault\"}"));
+			Assert.Equal("fault", (string)Sent()["data"]["result"]["reason"]);
 
 			CommandHandlerFactory.Instance.AddCommandHandler("test.pending", m => new PendingHandler());
 			_machine.HandleMessage(Message("{\"cmd\":\"test.pending\"}"));
