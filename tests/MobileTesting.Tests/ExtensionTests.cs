@@ -3,10 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Phone.Controls;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PhoneApp;
+using Telerik.MobileTesting.Extension.CommandParameters;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
@@ -125,6 +128,21 @@ namespace MobileTesting.Tests
 
 			var result = AutomateWeb("{\"cmd\":\"getProperty\",\"params\":{\"query\":" + Greeting + ",\"name\":\"textContent\"}}", "[{\"properties\":[{\"Key\":\"Name\",\"Value\":\"Second\"}]}]");
 			Assert.Equal("second page", (string)result["value"]);
+		}
+
+		[Fact]
+		public async Task E2d_QueryChainSearchesInsideThePreviousMatch()
+		{
+			var found = new TaskCompletionSource<string>();
+			Deployment.Current.Dispatcher.BeginInvoke(() =>
+			{
+				var inner = new System.Windows.Controls.Grid { Name = "Inner" };
+				inner.Children.Add(new WebBrowser { Name = "Third" });
+				((System.Windows.Controls.Grid)((MainPage)_app.App.RootFrame.Content).Content).Children.Add(inner);
+				var parameters = JsonConvert.DeserializeObject<AutomateWebParameters>("{\"query\":[{\"properties\":[{\"Key\":\"Name\",\"Value\":\"Inner\"}]},{\"class\":\"" + typeof(WebBrowser).FullName + "\"}]}");
+				found.SetResult((parameters.query.Run() as WebBrowser)?.Name);
+			});
+			Assert.Equal("Third", await found.Task);
 		}
 
 		[Fact]

@@ -206,8 +206,8 @@ namespace Telerik.MobileTesting.Extension.CommandHandlers
             /// We need the agent injected and before anything else
             var atachAgent = InjectAgent(webCommandParameters).Result;
             // This blocks the calling thread for up to 5 seconds for injection and 5 more for the
-            // element.
-            if (!FoundElement(webCommandParameters).Result)
+            // element; without the agent nothing can be found.
+            if (!atachAgent || !FoundElement(webCommandParameters).Result)
             {
                 return Task.FromResult<ExecuteCommandResult>(
                     new ExecuteCommandResult()
@@ -265,6 +265,7 @@ namespace Telerik.MobileTesting.Extension.CommandHandlers
                 });
 
                 wait.WaitOne();
+                wait.Dispose();
 
                 return task;
             });

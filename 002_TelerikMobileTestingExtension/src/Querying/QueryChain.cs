@@ -41,8 +41,8 @@ namespace Telerik.MobileTesting.Extension.Querying
     {
       foreach (var q in queries)
       {
-        // Each later query is meant to start from the previous match, and the first query that
-        // finds nothing ends the chain with null.
+        // Each later query starts from the previous match, and the first query that finds
+        // nothing ends the chain with null.
         var found = this.RunSingle(q, rootObject);
         if (found != null)
           rootObject = found;
@@ -62,9 +62,8 @@ namespace Telerik.MobileTesting.Extension.Querying
       // first find objects by type
       if (!string.IsNullOrWhiteSpace(query.Class))
       {
-        // The type search always starts at the page content, not at rootObject, so an earlier step
-        // in the chain does not narrow this one.
-        this.QueryForClass((Application.Current.RootVisual as PhoneApplicationFrame).Content as DependencyObject, query.Class, foundObjects);
+        // The type search starts at rootObject, so an earlier step in the chain narrows this one.
+        this.QueryForClass(rootObject, query.Class, foundObjects);
         if (foundObjects.Count == 0)
         {
           // A type was asked for and nothing matched, so property filtering is skipped and the
@@ -79,9 +78,9 @@ namespace Telerik.MobileTesting.Extension.Querying
         // query the whole visual tree 
         if (foundObjects.Count == 0)
         {
-          // Reached only when no type was given; every UIElement in the tree is tested against the
-          // properties.
-          this.QueryFullVisualTreeForProperties((Application.Current.RootVisual as PhoneApplicationFrame).Content as DependencyObject, query.properties, foundObjects);
+          // Reached only when no type was given; every UIElement below rootObject is tested
+          // against the properties.
+          this.QueryFullVisualTreeForProperties(rootObject, query.properties, foundObjects);
         }
         else
         {
