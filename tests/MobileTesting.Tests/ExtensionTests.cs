@@ -142,7 +142,7 @@ namespace MobileTesting.Tests
 				var parameters = JsonConvert.DeserializeObject<AutomateWebParameters>("{\"query\":[{\"properties\":[{\"Key\":\"Name\",\"Value\":\"Inner\"}]},{\"class\":\"" + typeof(WebBrowser).FullName + "\"}]}");
 				found.SetResult((parameters.query.Run() as WebBrowser)?.Name);
 			});
-			Assert.Equal("Third", await found.Task);
+			Assert.Equal("Third", await found.Task.WaitAsync(TimeSpan.FromSeconds(15)));
 		}
 
 		[Fact]
