@@ -11,7 +11,7 @@ namespace MobileTesting.Tests
 		[Fact]
 		public void PrintsEachMessageTheServiceSends()
 		{
-			var program = AppContext.BaseDirectory.Replace(Path.Combine("tests", "MobileTesting.Tests"), "003_ConsoleApplication1") + "ConsoleApplication1.dll";
+			var program = AppContext.BaseDirectory.Replace(Path.Combine("tests", "MobileTesting.Tests"), "ConsoleApplication1") + "ConsoleApplication1.dll";
 			using (var server = new TestServer(8080))
 			{
 				// Main waits on Console.ReadKey, which needs a terminal: script gives it one.
