@@ -49,9 +49,7 @@ namespace Telerik.MobileTesting.Extension.CommandHandlers
                     webCommandParameters.query = new Telerik.MobileTesting.Extension.Querying.QueryChain(webBrowserElement);
                 }
 
-                Task<ExecuteCommandResult> reslt = CallExecuteMessage(webCommandParameters);
-
-                return reslt.ContinueWith(task =>
+                return CallExecuteMessage(webCommandParameters).ContinueWith(task =>
                     {
                         try
                         {
@@ -118,8 +116,8 @@ namespace Telerik.MobileTesting.Extension.CommandHandlers
                         {
                             // The string prefix makes typeof return a string through InvokeScript;
                             // the agent is ready when it reports "object".
-                            string indexerDefined = webBrowser.InvokeScript("eval", new string[] { "''+typeof(app_telerik_testing_js_agent)" }) as string;
-                            if (!string.IsNullOrWhiteSpace(indexerDefined) && indexerDefined.Equals("object", StringComparison.OrdinalIgnoreCase))
+                            string agentType = webBrowser.InvokeScript("eval", new string[] { "''+typeof(app_telerik_testing_js_agent)" }) as string;
+                            if (!string.IsNullOrWhiteSpace(agentType) && agentType.Equals("object", StringComparison.OrdinalIgnoreCase))
                             {
                                 return true;
                             }
@@ -177,8 +175,8 @@ namespace Telerik.MobileTesting.Extension.CommandHandlers
                         {
                             // The query is spliced into the script as raw JavaScript source, and
                             // its result is coerced to a string for bool.Parse.
-                            string result2 = webBrowser.InvokeScript("eval", new string[] { "''+app_telerik_testing_js_agent.elementExists(" + webCommandParameters.WebCommandQuery + ")" }) as string;
-                            return !string.IsNullOrWhiteSpace(result2) && bool.Parse(result2);
+                            string elementExists = webBrowser.InvokeScript("eval", new string[] { "''+app_telerik_testing_js_agent.elementExists(" + webCommandParameters.WebCommandQuery + ")" }) as string;
+                            return !string.IsNullOrWhiteSpace(elementExists) && bool.Parse(elementExists);
                         }
 
                         return false;
@@ -204,10 +202,10 @@ namespace Telerik.MobileTesting.Extension.CommandHandlers
         private Task<ExecuteCommandResult> CallExecuteMessage(AutomateWebParameters webCommandParameters)
         {
             /// We need the agent injected and before anything else
-            var atachAgent = InjectAgent(webCommandParameters).Result;
+            var agentInjected = InjectAgent(webCommandParameters).Result;
             // This blocks the calling thread for up to 5 seconds for injection and 5 more for the
             // element; without the agent nothing can be found.
-            if (!atachAgent || !FoundElement(webCommandParameters).Result)
+            if (!agentInjected || !FoundElement(webCommandParameters).Result)
             {
                 return Task.FromResult<ExecuteCommandResult>(
                     new ExecuteCommandResult()
@@ -243,14 +241,14 @@ namespace Telerik.MobileTesting.Extension.CommandHandlers
             {
                 // If func throws, the exception is reported and default(T) is returned, for
                 // example false or null.
-                T task = default(T);
+                T result = default(T);
                 System.Threading.EventWaitHandle wait = new System.Threading.AutoResetEvent(false);
 
                 System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
                     try
                     {
-                        task = func();
+                        result = func();
                     }
                     catch (Exception ex)
                     {
@@ -267,7 +265,7 @@ namespace Telerik.MobileTesting.Extension.CommandHandlers
                 wait.WaitOne();
                 wait.Dispose();
 
-                return task;
+                return result;
             });
         }
     }
