@@ -11,7 +11,7 @@ namespace Telerik.MobileTesting.Communication.ConnectionStates
         /// Maximum version comes from the assembly version's minor revision, so changing the
         /// assembly version changes the highest protocol offered.
         /// </summary>
-        private int MT_PROTOCOL_VERSION_MAX = System.Version.Parse(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()).MinorRevision;
+        private int MT_PROTOCOL_VERSION_MAX = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.MinorRevision;
 
         private Guid _resumeId;
         private IPlatformInfo _platformInfo;

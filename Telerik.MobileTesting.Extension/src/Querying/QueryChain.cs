@@ -86,7 +86,7 @@ namespace Telerik.MobileTesting.Extension.Querying
         {
           // Copies the type matches so foundObjects can be refilled with only those that pass
           // every property check.
-          var filteredObjects = foundObjects.Select(o => o).ToList();
+          var filteredObjects = foundObjects.ToList();
           foundObjects = new List<DependencyObject>();
           this.QueryFoundObjectsForProperties(filteredObjects, query.properties, foundObjects);
         }
@@ -110,7 +110,7 @@ namespace Telerik.MobileTesting.Extension.Querying
       int checkedPropertiesCount = 0;
       foreach (var prop in properties)
       {
-        var propertyField = (DependencyProperty)null;
+        DependencyProperty propertyField = null;
 
         // A key may name the dependency property field directly or without its "Property" suffix,
         // e.g. "Text" finds TextProperty.
