@@ -49,12 +49,12 @@ namespace Telerik.MobileTesting.Communication.Messages
 		public ResponseMessage CreateSuccessResponse(string reason = "success")
 		{
 			// Code 100 marks success and code 200 marks failure in the result object.
-			return CreateResponse(new { result = new { code = 100, reason = reason } });
+			return CreateResponse(new { result = new { code = MessageConstants.SuccessCode, reason = reason } });
 		}
 
 		public ResponseMessage CreateFailureResponse(string reason)
 		{
-			return CreateResponse(new { result = new { code = 200, reason = reason } });
+			return CreateResponse(new { result = new { code = MessageConstants.FailureCode, reason = reason } });
 		}
 
 		public ResponseMessage CreateFailureCommandMissing()
