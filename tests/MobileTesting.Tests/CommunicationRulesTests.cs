@@ -10,7 +10,7 @@ using Xunit;
 namespace MobileTesting.Tests
 {
 	/// <summary>
-	/// The rules that the connection jobs rest on, through the state machine and MessageFactory.
+	/// The handshake and command rules, through the state machine and MessageFactory.
 	/// </summary>
 	public class CommunicationRulesTests : IConnectionService
 	{

@@ -8,7 +8,7 @@ using Xunit;
 namespace MobileTesting.Tests
 {
 	/// <summary>
-	/// C1-C5 through new ConnectionHandler(), against a loopback server.
+	/// The connection lifecycle through new ConnectionHandler(), against a loopback server.
 	/// </summary>
 	public class ConnectionHandlerTests : IDisposable
 	{

@@ -56,18 +56,18 @@ namespace MobileTesting.Tests
 		}
 	}
 
-	public class ByNameOrderer : ITestCaseOrderer
+	public class DeclarationOrderer : ITestCaseOrderer
 	{
 		public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase
 		{
-			return testCases.OrderBy(t => t.TestMethod.Method.Name);
+			return testCases.OrderBy(t => ((IReflectionMethodInfo)t.TestMethod.Method).MethodInfo.MetadataToken);
 		}
 	}
 
 	/// <summary>
-	/// E1-E4, in name order: the tests that end the connection come last.
+	/// In the order they are written: the tests that end the connection come last.
 	/// </summary>
-	[TestCaseOrderer("MobileTesting.Tests.ByNameOrderer", "MobileTesting.Tests")]
+	[TestCaseOrderer("MobileTesting.Tests.DeclarationOrderer", "MobileTesting.Tests")]
 	public class ExtensionTests : IClassFixture<LaunchedApp>
 	{
 		private readonly LaunchedApp _app;
@@ -78,7 +78,7 @@ namespace MobileTesting.Tests
 		}
 
 		[Fact]
-		public void E1_TestLaunchLoadsTheStartPageAndConnects()
+		public void TestLaunchLoadsTheStartPageAndConnects()
 		{
 			Assert.IsType<MainPage>(_app.App.RootFrame.Content);
 			Assert.Equal("wp8", (string)_app.ClientInfo["data"]["platformInfo"]["platformKey"]);
@@ -96,7 +96,7 @@ namespace MobileTesting.Tests
 		private const string Greeting = "{\"properties\":[{\"Key\":\"id\",\"Value\":\"greeting\"}]}";
 
 		[Fact]
-		public void E2a_AutomateWebRunsWebCommandsInThePage()
+		public void AutomateWebRunsWebCommandsInThePage()
 		{
 			AutomateWeb("{\"cmd\":\"setProperty\",\"params\":{\"query\":{\"class\":\"input\"},\"name\":\"value\",\"value\":\"Ann\"}}");
 			Assert.Equal(100, (int)AutomateWeb("{\"cmd\":\"click\",\"params\":{\"query\":{\"class\":\"button\"}}}")["result"]["code"]);
@@ -106,7 +106,7 @@ namespace MobileTesting.Tests
 		}
 
 		[Fact]
-		public void E2b_AutomateWebFailures()
+		public void AutomateWebFailures()
 		{
 			var missing = AutomateWeb("{\"cmd\":\"click\",\"params\":{\"query\":{\"class\":\"select\"}}}");
 			Assert.Equal("Element not found.", (string)missing["result"]["reason"]);
@@ -117,7 +117,7 @@ namespace MobileTesting.Tests
 		}
 
 		[Fact]
-		public void E2c_NativeQueryPicksTheWebBrowserByName()
+		public void NativeQueryPicksTheWebBrowserByName()
 		{
 			Deployment.Current.Dispatcher.BeginInvoke(() =>
 			{
@@ -131,7 +131,7 @@ namespace MobileTesting.Tests
 		}
 
 		[Fact]
-		public async Task E2d_QueryChainSearchesInsideThePreviousMatch()
+		public async Task QueryChainSearchesInsideThePreviousMatch()
 		{
 			var found = new TaskCompletionSource<string>();
 			Deployment.Current.Dispatcher.BeginInvoke(() =>
@@ -146,7 +146,7 @@ namespace MobileTesting.Tests
 		}
 
 		[Fact]
-		public void E3_EndExecutionSuspendsAndHandsBack()
+		public void EndExecutionSuspendsAndHandsBack()
 		{
 			var id = _app.Server.SendData("{\"cmd\":\"coreApi.endExecution\"}");
 			var suspend = _app.Server.Receive();
@@ -158,7 +158,7 @@ namespace MobileTesting.Tests
 		}
 
 		[Fact]
-		public void E4_UnhandledExceptionHandsBackAsACrash()
+		public void UnhandledExceptionHandsBackAsACrash()
 		{
 			Deployment.Current.Dispatcher.BeginInvoke(() => { throw new InvalidOperationException(); });
 			Assert.NotNull(_app.Launched("crash=True"));
