@@ -13,10 +13,7 @@ namespace Telerik.MobileTesting.Extension.CommandParameters
         [JsonProperty(PropertyName="params", NullValueHandling = NullValueHandling.Ignore)]
         public dynamic Parameters { get; set; }
     }
-}
 
-namespace Telerik.MobileTesting.Extension.CommandParameters
-{
     public class CommandParameters
     {
         /// <summary>
@@ -26,10 +23,7 @@ namespace Telerik.MobileTesting.Extension.CommandParameters
         [JsonConverter(typeof(Telerik.MobileTesting.Extension.Querying.QueryChainConverter))]
         public Telerik.MobileTesting.Extension.Querying.QueryChain query { get; set; }
     }
-}
 
-namespace Telerik.MobileTesting.Extension.CommandParameters
-{
     public class AutomateWebParameters : CommandParameters
     {
         public WebCommand webCommand { get; set; }
